@@ -1,0 +1,14 @@
+namespace Ixvera.IFace.Swup
+{
+    public enum HansiPlastStatus {
+        None,
+    
+        Upgrade,
+    
+        Downgrade,
+    
+        Recovery,
+    
+        Virus,
+    }
+}

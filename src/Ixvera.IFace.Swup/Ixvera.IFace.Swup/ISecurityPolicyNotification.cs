@@ -1,0 +1,10 @@
+using System.Diagnostics.CodeAnalysis;
+
+namespace Ixvera.IFace.Swup
+{
+    [SuppressMessage("", "S3604")]
+    public interface ISecurityPolicyNotification {
+    
+        void SecurityPolicyEventHandler(SecurityPolicyData data);
+    }
+}
