@@ -45,7 +45,9 @@ namespace Ixvera.IFace.Swup.Tests
 
             Assert.Equal("network", Server.SettingsName);
             Assert.Equal(items, settings.GetSetting(new List<string> { "proxy", "mirror" }));
-            Assert.Equal(Server.Settings.Possible, settings.GetPossibleValues("proxy"));
+            PossibleValues possible = settings.GetPossibleValues("proxy");
+            Assert.Equal(Server.Settings.Possible, possible);
+            Assert.Single(new HashSet<PossibleValues> { Server.Settings.Possible, possible });
             Assert.Equal("proxy", Server.Settings.PossibleValuesKey);
         }
 

@@ -53,11 +53,20 @@ namespace Ixvera.IFace.Swup
             int hash = 0;
             if (SubKeys != null)
             {
-                hash ^= SubKeys.GetHashCode();
+                foreach (var v in SubKeys)
+                {
+                    hash ^= (v == null) ? 0 : v.GetHashCode();
+                }
             }
             if (Values != null)
             {
-                hash ^= Values.GetHashCode();
+                foreach (var v in Values)
+                {
+                    for (int subI = 0; v != null && subI < v.Count; subI++)
+                    {
+                        hash ^= (v[subI] == null) ? 0 : v[subI].GetHashCode();
+                    }
+                }
             }
             return hash;
         }
