@@ -96,9 +96,9 @@ namespace Ixvera.Proglibs.Ipc2
 
         /// <summary>
         /// Sends a call and gives back its answer, or null once the connection is gone.
-        /// The generated files pass either flag; every call of theirs waits for its answer.
+        /// Every call of the generated files waits for its answer.
         /// </summary>
-        public ByteStream Send(ByteStream message, bool waitForReturn = true, bool keepAlive = true)
+        public ByteStream Send(ByteStream message, bool waitForReturn)
         {
             var answer = new TaskCompletionSource<ByteStream>(TaskCreationOptions.RunContinuationsAsynchronously);
             int callId;

@@ -48,7 +48,7 @@ namespace Ixvera.IFace.Swup {
 				/* remove value */
 				IntMarshaller.Encode (releaseRef.Writer, mReferenceCount, mConnectionHandler);
 
-				var outCall = mConnectionHandler.Send (releaseRef, keepAlive: true);
+				var outCall = mConnectionHandler.Send (releaseRef, waitForReturn: true);
 				mConnectionHandler.Free (outCall); 
 			}
 
@@ -90,7 +90,7 @@ namespace Ixvera.IFace.Swup {
 			/* start marshalling value */
 			SecurityPolicyDataMarshaller.Encode (functionCall.Writer, data, mConnectionHandler);
 
-			var retval = mConnectionHandler.Send (functionCall, keepAlive: true);
+			var retval = mConnectionHandler.Send (functionCall, waitForReturn: true);
 			mConnectionHandler.Free (retval); 
 			
 			GC.KeepAlive (this);

@@ -48,7 +48,7 @@ namespace Ixvera.IFace.Swup {
 				/* remove value */
 				IntMarshaller.Encode (releaseRef.Writer, mReferenceCount, mConnectionHandler);
 
-				var outCall = mConnectionHandler.Send (releaseRef, keepAlive: true);
+				var outCall = mConnectionHandler.Send (releaseRef, waitForReturn: true);
 				mConnectionHandler.Free (outCall); 
 			}
 
@@ -90,7 +90,7 @@ namespace Ixvera.IFace.Swup {
 			/* start marshalling value */
 			BoolMarshaller.Encode (functionCall.Writer, value, mConnectionHandler);
 
-			var retval = mConnectionHandler.Send (functionCall, keepAlive: true);
+			var retval = mConnectionHandler.Send (functionCall, waitForReturn: true);
 			mConnectionHandler.Free (retval); 
 			
 			GC.KeepAlive (this);
@@ -111,7 +111,7 @@ namespace Ixvera.IFace.Swup {
 			/* identifier for SoftwareUpgradeControl.IsUsbInstallationOnBootDisabled */
 			IntMarshaller.Encode (functionCall.Writer, (int) FunctionID.SOFTWAREUPGRADECONTROL_IS_USB_INSTALLATION_ON_BOOT_DISABLED, mConnectionHandler);
 			
-			var retval = mConnectionHandler.Send (functionCall, keepAlive: true);
+			var retval = mConnectionHandler.Send (functionCall, waitForReturn: true);
 			Dus.Assert (retval != null, "The connection was lost unexpectedly during method call but 'SoftwareUpgradeControl.IsUsbInstallationOnBootDisabled' has a return value or out params!");
 			
 			/* unmarshal out param and return value */
@@ -140,7 +140,7 @@ namespace Ixvera.IFace.Swup {
 			/* start marshalling value */
 			BoolMarshaller.Encode (functionCall.Writer, value, mConnectionHandler);
 
-			var retval = mConnectionHandler.Send (functionCall, keepAlive: true);
+			var retval = mConnectionHandler.Send (functionCall, waitForReturn: true);
 			mConnectionHandler.Free (retval); 
 			
 			GC.KeepAlive (this);
@@ -161,7 +161,7 @@ namespace Ixvera.IFace.Swup {
 			/* identifier for SoftwareUpgradeControl.IsHansiPlastConfirmationEnabled */
 			IntMarshaller.Encode (functionCall.Writer, (int) FunctionID.SOFTWAREUPGRADECONTROL_IS_HANSI_PLAST_CONFIRMATION_ENABLED, mConnectionHandler);
 			
-			var retval = mConnectionHandler.Send (functionCall, keepAlive: true);
+			var retval = mConnectionHandler.Send (functionCall, waitForReturn: true);
 			Dus.Assert (retval != null, "The connection was lost unexpectedly during method call but 'SoftwareUpgradeControl.IsHansiPlastConfirmationEnabled' has a return value or out params!");
 			
 			/* unmarshal out param and return value */
@@ -186,7 +186,7 @@ namespace Ixvera.IFace.Swup {
 			/* identifier for SoftwareUpgradeControl.GetHansiPlastStatus */
 			IntMarshaller.Encode (functionCall.Writer, (int) FunctionID.SOFTWAREUPGRADECONTROL_GET_HANSI_PLAST_STATUS, mConnectionHandler);
 			
-			var retval = mConnectionHandler.Send (functionCall, keepAlive: true);
+			var retval = mConnectionHandler.Send (functionCall, waitForReturn: true);
 			Dus.Assert (retval != null, "The connection was lost unexpectedly during method call but 'SoftwareUpgradeControl.GetHansiPlastStatus' has a return value or out params!");
 			
 			/* unmarshal out param and return value */
@@ -211,7 +211,7 @@ namespace Ixvera.IFace.Swup {
 			/* identifier for SoftwareUpgradeControl.IsSwupRebootPending */
 			IntMarshaller.Encode (functionCall.Writer, (int) FunctionID.SOFTWAREUPGRADECONTROL_IS_SWUP_REBOOT_PENDING, mConnectionHandler);
 			
-			var retval = mConnectionHandler.Send (functionCall, keepAlive: true);
+			var retval = mConnectionHandler.Send (functionCall, waitForReturn: true);
 			Dus.Assert (retval != null, "The connection was lost unexpectedly during method call but 'SoftwareUpgradeControl.IsSwupRebootPending' has a return value or out params!");
 			
 			/* unmarshal out param and return value */
@@ -236,7 +236,7 @@ namespace Ixvera.IFace.Swup {
 			/* identifier for SoftwareUpgradeControl.HansiPlastConfirm */
 			IntMarshaller.Encode (functionCall.Writer, (int) FunctionID.SOFTWAREUPGRADECONTROL_HANSI_PLAST_CONFIRM, mConnectionHandler);
 			
-			var retval = mConnectionHandler.Send (functionCall, keepAlive: true);
+			var retval = mConnectionHandler.Send (functionCall, waitForReturn: true);
 			mConnectionHandler.Free (retval); 
 			
 			GC.KeepAlive (this);
@@ -261,7 +261,7 @@ namespace Ixvera.IFace.Swup {
 			/* start marshalling value */
 			SecurityPolicyNotificationMarshaller.Encode (functionCall.Writer, listener, mConnectionHandler);
 
-			var retval = mConnectionHandler.Send (functionCall, keepAlive: true);
+			var retval = mConnectionHandler.Send (functionCall, waitForReturn: true);
 			mConnectionHandler.Free (retval); 
 			
 			GC.KeepAlive (listener);
@@ -283,7 +283,7 @@ namespace Ixvera.IFace.Swup {
 			/* identifier for SoftwareUpgradeControl.ForceUsbBoot */
 			IntMarshaller.Encode (functionCall.Writer, (int) FunctionID.SOFTWAREUPGRADECONTROL_FORCE_USB_BOOT, mConnectionHandler);
 			
-			var retval = mConnectionHandler.Send (functionCall, keepAlive: true);
+			var retval = mConnectionHandler.Send (functionCall, waitForReturn: true);
 			Dus.Assert (retval != null, "The connection was lost unexpectedly during method call but 'SoftwareUpgradeControl.ForceUsbBoot' has a return value or out params!");
 			
 			/* unmarshal out param and return value */

@@ -48,7 +48,7 @@ namespace Ixvera.IFace.Swup {
 				/* remove value */
 				IntMarshaller.Encode (releaseRef.Writer, mReferenceCount, mConnectionHandler);
 
-				var outCall = mConnectionHandler.Send (releaseRef, keepAlive: true);
+				var outCall = mConnectionHandler.Send (releaseRef, waitForReturn: true);
 				mConnectionHandler.Free (outCall); 
 			}
 
@@ -90,7 +90,7 @@ namespace Ixvera.IFace.Swup {
 			/* start marshalling value */
 			IntMarshaller.Encode (functionCall.Writer, percentageCompleted, mConnectionHandler);
 
-			var retval = mConnectionHandler.Send (functionCall, keepAlive: true);
+			var retval = mConnectionHandler.Send (functionCall, waitForReturn: true);
 			mConnectionHandler.Free (retval); 
 			
 			GC.KeepAlive (this);
@@ -115,7 +115,7 @@ namespace Ixvera.IFace.Swup {
 			/* start marshalling value */
 			ResultMarshaller.Encode (functionCall.Writer, result, mConnectionHandler);
 
-			var retval = mConnectionHandler.Send (functionCall, keepAlive: true);
+			var retval = mConnectionHandler.Send (functionCall, waitForReturn: true);
 			mConnectionHandler.Free (retval); 
 			
 			GC.KeepAlive (this);
