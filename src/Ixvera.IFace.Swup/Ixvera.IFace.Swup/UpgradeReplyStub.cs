@@ -84,9 +84,9 @@ namespace Ixvera.IFace.Swup
                 break;
             case FunctionID.UPGRADEREPLY_UPGRADE_PROGRESS:
                 {
-                    int completionPerMille = IntMarshaller.Decode( data.Reader, ch );
+                    int percentageCompleted = IntMarshaller.Decode( data.Reader, ch );
                     ch.Free( data );
-                    mInstance.UpgradeProgress( completionPerMille );
+                    mInstance.UpgradeProgress( percentageCompleted );
                     int sizeOfReturn = 0;
                     answer = ch.Allocate( sizeOfReturn );
                 }
