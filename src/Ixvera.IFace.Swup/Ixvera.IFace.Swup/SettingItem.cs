@@ -37,7 +37,6 @@ namespace Ixvera.IFace.Swup
 
 		public static bool operator ==( SettingItem lhs, SettingItem rhs )
 		{
-			bool equal = true;
 			if( ReferenceEquals( lhs, rhs ) )
 			{
 				return true;
@@ -46,8 +45,8 @@ namespace Ixvera.IFace.Swup
 			{
 				return false;
 			}
-			return  equal & lhs.Key == rhs.Key 
-						  & lhs.Value == rhs.Value;
+			return lhs.Key == rhs.Key
+				& lhs.Value == rhs.Value;
 		}
 
 		public static bool operator !=( SettingItem lhs, SettingItem rhs )
@@ -99,12 +98,11 @@ namespace Ixvera.IFace.Swup
 
 		public static SettingItem Decode( BinaryReader data, ConnectionHandler ch )
 		{
-			var item = new SettingItem
+			return new SettingItem
 			{
 				Key		= StringMarshaller.Decode( data, ch ),
 				Value	= StringMarshaller.Decode( data, ch ),
 			};
-			return item;
 		}
 	}
 }

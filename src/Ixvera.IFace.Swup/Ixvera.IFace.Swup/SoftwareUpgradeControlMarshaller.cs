@@ -39,8 +39,7 @@ namespace Ixvera.IFace.Swup
             }
             else
             {
-                var stub = ch.GetStub(id);
-                value = (ISoftwareUpgradeControl) stub.Instance;
+                value = (ISoftwareUpgradeControl) ch.GetStub(id).Instance;
             }
 
             return value;

@@ -47,7 +47,7 @@ namespace Ixvera.IFace.Swup
 
         public static ISoftwareUpgradeServer Connect()
         {
-            return Connect((string)null);
+            return Connect(null);
         }
 
         public static ISoftwareUpgradeServer Connect(string host)
@@ -59,7 +59,7 @@ namespace Ixvera.IFace.Swup
             //Call interface startup function and read answer override system negociated version number
                 ByteStream tmpByte = returnHandler.Allocate(9);
                 IntMarshaller.Encode( tmpByte.Writer, (int) ObjectID.SINGLETON_OBJECT, returnHandler );
-                ByteMarshaller.Encode( tmpByte.Writer, (byte) 0, returnHandler );
+                ByteMarshaller.Encode( tmpByte.Writer, 0, returnHandler );
                 IntMarshaller.Encode( tmpByte.Writer, (int) FunctionID.SOFTWAREUPGRADESERVER__CONNECT, returnHandler );
                 ByteStream tmpByte2 = returnHandler.Send(tmpByte, true);
                 ISoftwareUpgradeServer singleton = SoftwareUpgradeServerMarshaller.Decode(tmpByte2.Reader, returnHandler);
